@@ -1,0 +1,175 @@
+using System;
+
+using UnityEngine;
+
+[System.Serializable]
+public class segmentDataObject
+{
+	public Texture2D[] segmentTextures;
+
+	public String segmentName;
+
+	public int offsetRange;
+
+}
+
+[System.Serializable]
+public class segmentInfo
+{
+	public int choice;
+	public int offset;
+
+}
+
+/// <summary>
+/// Holds the face parts and builds a 32x32 texture from the chosen variants, their offsets and the
+/// shade.
+/// </summary>
+[System.Serializable]
+public class faceScript : MonoBehaviour 
+{
+	public Texture2D mainTexture;
+	public segmentDataObject[] segmentData;
+
+	public int[] segments;
+	public int[] segmentOffsets;
+
+	public Color hue;
+
+	void Start () {
+
+		//Make the animation loop
+		animation.wrapMode = WrapMode.Loop;
+
+		//Initialize the hueshift
+		hue.r = 1;
+		hue.g = 1;
+		hue.b = 1;
+
+		//Create a new texture for player
+		mainTexture = new Texture2D(32, 32, TextureFormat.ARGB32, false);
+		mainTexture.filterMode = FilterMode.Point;
+
+		//Put the texture onto the renderer
+		((Renderer)GetComponentInChildren(typeof(Renderer))).material.SetTexture("_MainTex", mainTexture);
+
+		RebuildFace();
+
+	}
+
+	void Update () {
+
+	}
+
+	public void fixedUpdate()
+	{
+
+	}
+
+	public void RebuildFace()
+	{
+		int x;
+		for(x = 0; x < segmentData.GetLength(0); ++x)
+		{
+			// Each layer is blended over the previous one in array order, so later segments cover
+			// earlier ones.
+			copyFromTextureToTexture(0, segmentOffsets[x], segmentData[x].segmentTextures[segments[x]], mainTexture);
+
+		}
+
+		hueTintFace(hue.r, hue.g, hue.b, mainTexture);
+
+		mainTexture.Apply();
+	}
+
+	public void copyFromTextureToTexture(int oX, int oY, Texture2D sourceTexture, Texture2D targetTexture)
+	{
+	float sourceAlpha;
+
+		Color overlayedColor;
+
+		for(int y = 0; y < sourceTexture.height; ++y)
+		{
+			for(int x = 0; x < sourceTexture.width; ++x)
+			{
+
+				sourceAlpha = sourceTexture.GetPixel(x, y + oY).a;
+
+				overlayedColor = (sourceTexture.GetPixel(x + oX, y + oY) * sourceAlpha) 
+               + (targetTexture.GetPixel(x, y) * (1 - sourceAlpha));
+
+		 		// Alpha is forced to 1 so the result stays opaque.
+		 		overlayedColor.a = 1f;
+
+				targetTexture.SetPixel(x, y, overlayedColor);
+			}
+		}
+
+	}
+
+	public void setSegment(int segment, int n)
+	{
+		// Adds the count once, so only values down to -count wrap correctly.
+		if(n < 0) n = n + segmentData[segment].segmentTextures.GetLength(0);
+		segments[segment] = n % segmentData[segment].segmentTextures.GetLength(0);
+
+		RebuildFace();
+	}
+	public int getSegment(int n)
+	{
+		return segments[n];
+
+	}
+
+	public int getSegmentOffset(int n)
+	{
+		return segmentOffsets[n];
+
+	}
+
+	public void setSegmentOffset(int segment, int n)
+	{
+		if(n > segmentData[segment].offsetRange) return;
+		if(n < -segmentData[segment].offsetRange) return;
+
+		segmentOffsets[segment] = n;
+
+		RebuildFace();
+	}
+
+	//Hue methods
+
+	public void hueTintFace(float r, float g, float b, Texture2D targetTexture)
+	{
+
+		Color asd;
+
+		Color newy;
+
+		for(int y = 0; y < targetTexture.height; ++y)
+		{
+			for(int x = 0; x < targetTexture.width; ++x)
+			{
+				asd = targetTexture.GetPixel(x, y);
+
+				newy = asd;
+
+				newy.r = asd.r * hue.r;
+				newy.g = asd.g * hue.g;
+				newy.b = asd.b * hue.b;
+
+				// Dark channels take the tint while bright channels keep their own value, e.g. a
+				// channel of 0.5 with hue 0.5 gives 0.5.
+				newy.r = (newy.r * (1 - asd.r)) + (asd.r * asd.r);
+				newy.g = (newy.g * (1 - asd.g)) + (asd.g * asd.g);
+				newy.b = (newy.b * (1 - asd.b)) + (asd.b * asd.b);
+
+				targetTexture.SetPixel(x, y, newy);
+
+			}
+
+		}
+
+	}
+
+}
