@@ -76,9 +76,7 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type) => gameObject.GetComponent(type);
     }
 
-    public class Behaviour : Component { }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         // A WWW is complete once made, so the routine runs to its end at once.
         public void StartCoroutine(IEnumerator routine)
@@ -92,7 +90,7 @@ namespace UnityEngine
         public Vector3 eulerAngles;
     }
 
-    public class Animation : Behaviour
+    public class Animation : Component
     {
         public WrapMode wrapMode;
     }
@@ -200,7 +198,7 @@ namespace UnityEngine
 
     public struct Ray { public Vector3 origin; }
 
-    public class Camera : Behaviour
+    public class Camera : Component
     {
         // The scene is flat here: a ray is the screen point it starts from.
         public Ray ScreenPointToRay(Vector3 position) => new Ray { origin = position };
