@@ -10,7 +10,7 @@ static class Art
 {
     public static readonly Color Red = new Color(1, 0, 0), Blue = new Color(0, 0, 1), Black = new Color(0, 0, 0);
 
-    // A 32x32 texture whose bottom rows are filled with the color, the rest clear.
+    // A square texture (32x32 unless told) whose bottom rows are filled with the color, the rest clear.
     public static Texture2D Tex(Color color, int rows = 32, int size = 32)
     {
         Texture2D texture = new Texture2D(size, size, TextureFormat.ARGB32, false);
