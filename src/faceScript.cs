@@ -69,6 +69,10 @@ public class faceScript : MonoBehaviour
 	public void RebuildFace()
 	{
 		int x;
+
+		// Start from a clear texture, so no earlier variant or shade is left under the new layers.
+		mainTexture.SetPixels(new Color[mainTexture.width * mainTexture.height]);
+
 		for(x = 0; x < segmentData.GetLength(0); ++x)
 		{
 			// Each layer is blended over the previous one in array order, so later segments cover

@@ -112,10 +112,14 @@ public class JobTests
     [Fact]
     public void ClickOnAPartRowPicksItsVariant()
     {
-        Face.segmentData[1].segmentTextures[2] = Art.Tex(Art.Blue);
+        Face.segmentData[1].segmentTextures[0] = Art.Tex(Art.Red);
+        Face.segmentData[1].segmentTextures[2] = Art.Tex(Art.Blue, 1);
+        Face.RebuildFace();
         example.Frame("90 109 down");
         Assert.Equal(2, Face.segments[1]);
-        Assert.Equal(Art.Blue, FacePixel(5));
+        Assert.Equal(Art.Blue, FacePixel(0));
+        // Where the new variant is clear, the one picked before no longer shows.
+        Assert.Equal(Art.Black, FacePixel(5));
     }
 
     [Fact]

@@ -118,6 +118,7 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) => pixels[Index(x, y)];
         public void SetPixel(int x, int y, Color color) => pixels[Index(x, y)] = color;
+        public void SetPixels(Color[] colors) => colors.CopyTo(pixels, 0);
         public void Apply() { }
 
         public byte[] EncodeToPNG()
