@@ -400,7 +400,7 @@ public class faceComputer : MonoBehaviour
 		{
 			int range = ((faceScript)faceObject.GetComponent(typeof(faceScript))).segmentData[x].offsetRange;
 			((faceScript)faceObject.GetComponent(typeof(faceScript))).setSegment(x, UnityEngine.Random.Range(1, 500));
-			((faceScript)faceObject.GetComponent(typeof(faceScript))).setSegmentOffset(x, UnityEngine.Random.Range(-range, range + range));
+			((faceScript)faceObject.GetComponent(typeof(faceScript))).setSegmentOffset(x, UnityEngine.Random.Range(-range, range + 1));
 
 		}
 
