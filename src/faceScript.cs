@@ -146,29 +146,29 @@ public class faceScript : MonoBehaviour
 	public void hueTintFace(float r, float g, float b, Texture2D targetTexture)
 	{
 
-		Color asd;
+		Color original;
 
-		Color newy;
+		Color tinted;
 
 		for(int y = 0; y < targetTexture.height; ++y)
 		{
 			for(int x = 0; x < targetTexture.width; ++x)
 			{
-				asd = targetTexture.GetPixel(x, y);
+				original = targetTexture.GetPixel(x, y);
 
-				newy = asd;
+				tinted = original;
 
-				newy.r = asd.r * hue.r;
-				newy.g = asd.g * hue.g;
-				newy.b = asd.b * hue.b;
+				tinted.r = original.r * hue.r;
+				tinted.g = original.g * hue.g;
+				tinted.b = original.b * hue.b;
 
 				// Dark channels take the tint while bright channels keep their own value, e.g. a
 				// channel of 0.5 with hue 0.5 gives 0.5.
-				newy.r = (newy.r * (1 - asd.r)) + (asd.r * asd.r);
-				newy.g = (newy.g * (1 - asd.g)) + (asd.g * asd.g);
-				newy.b = (newy.b * (1 - asd.b)) + (asd.b * asd.b);
+				tinted.r = (tinted.r * (1 - original.r)) + (original.r * original.r);
+				tinted.g = (tinted.g * (1 - original.g)) + (original.g * original.g);
+				tinted.b = (tinted.b * (1 - original.b)) + (original.b * original.b);
 
-				targetTexture.SetPixel(x, y, newy);
+				targetTexture.SetPixel(x, y, tinted);
 
 			}
 
