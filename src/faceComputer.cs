@@ -450,9 +450,9 @@ public class faceComputer : MonoBehaviour
 		// The file sits one folder above the data folder, and the same name is used by load.
 		Stream writer = File.Open(Application.dataPath + "/../" + fileName, FileMode.Create);
 
-		BinaryWriter writoftand = new BinaryWriter(writer);
+		BinaryWriter binaryWriter = new BinaryWriter(writer);
 
-		writoftand.Write(bytes);
+		binaryWriter.Write(bytes);
 
 		writer.Close();
 
