@@ -415,7 +415,7 @@ public class faceComputer : MonoBehaviour
 			// pixels wide and placed side by side in font.
 			if(text[i] > 96 && text[i] < 123) 
 			{
-				currChar = (char)text[i];
+				currChar = text[i];
 
 				copyFromTextureToTexture(x + 6 *  i, y, font, screenTexture, 6 * (currChar - 97), 0, 6, 8);
 
