@@ -163,7 +163,7 @@ public class faceScript : MonoBehaviour
 				tinted.b = original.b * hue.b;
 
 				// Dark channels take the tint while bright channels keep their own value, e.g. a
-				// channel of 0.5 with hue 0.5 gives 0.5.
+				// channel of 0.5 with hue 0.5 gives 0.375, and a channel of 1 stays 1.
 				tinted.r = (tinted.r * (1 - original.r)) + (original.r * original.r);
 				tinted.g = (tinted.g * (1 - original.g)) + (original.g * original.g);
 				tinted.b = (tinted.b * (1 - original.b)) + (original.b * original.b);
